@@ -27,8 +27,8 @@ namespace Hex2bin
             this()
         {
             // Neither pattern is anchored, so any argument containing the text matches, e.g.
-            // "-clipboard" also contains "-b" and is taken by binRx first, setting BinaryOutput
-            // instead of UseClipboard.
+            // "-encoding=x-iscii-be" also contains "-b" and is taken by binRx first, setting
+            // BinaryOutput instead of Encoding.
             var clipRx = new Regex("-clip(board)?", RegexOptions.IgnoreCase);
             var binRx = new Regex("-b(inary)?", RegexOptions.IgnoreCase);
 
