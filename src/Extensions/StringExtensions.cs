@@ -52,25 +52,25 @@ namespace Hex2bin.Extensions
 
         private static byte GetASCIIValue(char value)
         {
-            byte ascii;
+            byte digitValue;
 
             if (value >= '0' && value <= '9')
             {
-                ascii = (byte) (value - '0');
+                digitValue = (byte) (value - '0');
             }
             else if (value >= 'A' && value <= 'F')
             {
                 // '7' is 'A' minus 10 in ASCII, so 'A' maps to 10 and 'F' to 15.
-                ascii = (byte) (value - '7');
+                digitValue = (byte) (value - '7');
             }
             else
             {
                 // 'W' is 'a' minus 10, mapping 'a'..'f' to 10..15; any other character also lands
                 // here, so callers must validate first.
-                ascii = (byte)(value - 'W');
+                digitValue = (byte)(value - 'W');
             }
 
-            return ascii;
+            return digitValue;
         }
     }
 }
